@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Primitives;
-using jalneLin.Filing.CommonLayer.Core.ErrorHandling;
 using jalneLin.Filing.CommonLayer.Core.Extensions;
 using System;
 using System.Net.Http;

@@ -1,7 +1,4 @@
-using jalneLin.Filing.CommonLayer.Core.ErrorHandling;
 using jalneLin.Filing.CommonLayer.Core.Extensions;
-using jalneLin.Filing.CommonLayer.DataAccessLayer;
-using jalneLin.Filing.CommonLayer.ModelLogic;
 using System;
 using System.Diagnostics;
 using System.Linq;

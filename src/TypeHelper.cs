@@ -152,7 +152,7 @@ namespace jalneLin.Filing.CommonLayer.Core
 
             if (restrictions.HasFlag(BindingFlags.Static) && !restrictions.HasFlag(BindingFlags.Instance))
             {
-                bindingFlags = bindingFlags.RemoveFlag(~BindingFlags.Instance);
+                bindingFlags = bindingFlags.RemoveFlag(BindingFlags.Instance);
             }
 
             if (restrictions.HasFlag(BindingFlags.Instance) && !restrictions.HasFlag(BindingFlags.Static))

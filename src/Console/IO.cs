@@ -55,8 +55,7 @@ public class IO
             dirResult = new DirectoryInfo(path);
         }
 
-        // If the user declines to create the folder, GetFiles is still called on the missing
-        // folder.
+        // If the user declines to create the folder, no files are returned.
         if (!dirResult.Exists)
         {
             System.Console.Write("The path does not exist. Do you want to create it? (y/n) ");
@@ -64,14 +63,13 @@ public class IO
             {
                 dirResult.Create();
             }
+            else
+            {
+                return Enumerable.Empty<FileInfo>();
+            }
         }
 
-        // Because this is an iterator, none of the code above runs, including the prompts, until
-        // the result is enumerated.
-        foreach (var file in dirResult.GetFiles(searchPattern, searchOption))
-        {
-            yield return file;
-        }
+        return dirResult.GetFiles(searchPattern, searchOption);
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace jalneLin.Filing.CommonLayer.Core.IO
         public static void Encrypt(Stream inStream, string outputFileName)
         {
 
-            string[] parts = outputFileName.Split('\\');
+            string[] parts = outputFileName.Split('\\', '/');
             string encryption_key = parts[parts.Length-1].Substring(0,8);
 
             FileStream outFile = new FileStream(outputFileName, FileMode.OpenOrCreate, FileAccess.Write);
@@ -42,7 +42,7 @@ namespace jalneLin.Filing.CommonLayer.Core.IO
 
         public static Stream Decrypt(string inputFileName)
         {
-            string[] parts = inputFileName.Split('\\');
+            string[] parts = inputFileName.Split('\\', '/');
             string encryption_key = parts[parts.Length - 1].Substring(0, 8);
 
             // Create a new instance of the DESCryptoServiceProvider class.

@@ -105,7 +105,7 @@ namespace jalneLin.Filing.CommonLayer.Core.Serialization
                     {
                         exFilesCount++;
 
-                        string entryFileName = entry.Name.Replace("/", "\\");
+                        string entryFileName = entry.Name.Replace('/', Path.DirectorySeparatorChar);
                         _fileZipping = entryFileName;
 
                         byte[] buffer = new byte[4096];     // 4K is optimum

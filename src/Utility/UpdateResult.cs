@@ -45,7 +45,7 @@ namespace jalneLin.Filing.CommonLayer.Core.Utility
                 case "System.Int32":
                     SetIntValue(data, fieldName, model);
                     break;
-                case "System.Int64":
+                case "System.Single":
                     SetFloatValue(data, fieldName, model);
                     break;
                 case "System.DateTime":
