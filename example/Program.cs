@@ -1,7 +1,8 @@
 using jalneLin.Filing.CommonLayer.Core.DatabaseTools;
 using jalneLin.Filing.CommonLayer.Core.Utility;
 
-// Scripts the database named in the ConnectionString setting and one table, then prints them.
+// Scripts the database named in the ConnectionString setting and one table, runs the scripts on
+// that server, then prints them, any errors and the columns read back.
 var connection = new DatabaseConnection(Config.Instance.GetAppSetting("ConnectionString"), DatabaseTypes.SqlServer2008);
 var scripter = new DatabaseScripter(connection);
 
@@ -16,3 +17,14 @@ var scripts = new[]
 };
 
 Console.WriteLine(scripts.GetFullScript());
+Console.WriteLine();
+
+foreach (var error in scripts.Execute())
+{
+    Console.WriteLine("Error: " + error.Item2.Message);
+}
+
+foreach (var column in new DatabaseViewer(connection).GetDbColumnsFor())
+{
+    Console.WriteLine($"{column.TableName}.{column.ColumnName} {column.SqlDataTypeSizeAndConstraints}{(column.IsPK ? " PK" : string.Empty)}");
+}
