@@ -10,7 +10,7 @@ namespace CommonLayerTests;
 
 public class FileTests
 {
-    private static string NewFolder()
+    internal static string NewFolder()
     {
         var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         Directory.CreateDirectory(folder);

@@ -6,13 +6,6 @@ namespace CommonLayerTests;
 
 public class SettingsAndConsoleTests
 {
-    private static string NewFolder()
-    {
-        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        Directory.CreateDirectory(folder);
-        return folder;
-    }
-
     [Fact]
     public void GetAppSetting_ReadsTheTopKeyThenTheOsSection()
     {
@@ -24,7 +17,7 @@ public class SettingsAndConsoleTests
     [Fact]
     public void GetFiles_FromPath_ListsTheMatchingFiles()
     {
-        var folder = NewFolder();
+        var folder = FileTests.NewFolder();
         File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
         File.WriteAllText(Path.Combine(folder, "b.csv"), "b");
 
@@ -36,7 +29,7 @@ public class SettingsAndConsoleTests
     [Fact]
     public void GetFiles_FromInput_AsksForThePathOnce()
     {
-        var folder = NewFolder();
+        var folder = FileTests.NewFolder();
         File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
         Console.SetIn(new StringReader(folder + "\n"));
 
@@ -66,7 +59,7 @@ public class SettingsAndConsoleTests
     [Fact]
     public void GetFile_FromInput_AsksForPathAndName_AndAMissingInputFileThrows()
     {
-        var folder = NewFolder();
+        var folder = FileTests.NewFolder();
         File.WriteAllText(Path.Combine(folder, "in.txt"), "in");
         Console.SetIn(new StringReader(folder + "\nin.txt\n"));
 
