@@ -124,6 +124,8 @@ public class SqlEngine
     private static readonly Regex CreateProcedure = R($@"CREATE\s+PROC(?:EDURE)?\s+{N("p")}\s.*?\bAS\b.*");
     private static readonly Regex DropProcedure = R($@"IF\s+EXISTS\s*\(\s*SELECT\s+\*\s+FROM\s+sys\.objects\s+WHERE\s+object_id\s*=\s*OBJECT_ID\s*\(\s*N'(?<p>(?:[^']|'')+)'\s*\)\s+AND\s+type\s+in\s*\(\s*N'P'\s*,\s*N'PC'\s*\)\s*\)\s*DROP\s+PROCEDURE\s+{N("d")}");
     private static readonly Regex RowCount = R($@"SELECT\s+COUNT\(\*\)\s+AS\s+'RowCount'\s+FROM\s+{N("t")}");
+    private static readonly Regex ColumnPattern = R(ColumnDefinition);
+    private static readonly Regex NamePattern = R(N("c"));
     private static readonly Regex Tuple = new Regex($@"\(\s*(?<v>{Literal})(?:\s*,\s*(?<v>{Literal}))*\s*\)", RegexOptions.IgnoreCase);
 
     private readonly object _lock = new object();
@@ -248,8 +250,8 @@ public class SqlEngine
             }
             else if ((m = DropProcedure.Match(text)).Success)
             {
-                var tested = R(N("p")).Match(m.Groups["p"].Value.Replace("''", "'"));
-                var name = tested.Success ? Name(tested, "p") : null;
+                var tested = NamePattern.Match(m.Groups["p"].Value.Replace("''", "'"));
+                var name = tested.Success ? Name(tested, "c") : null;
                 if (db.Procedures.Any(p => Same(p, name)))
                 {
                     if (!Same(name, Name(m, "d"))) throw new SqlFailure(3701, $"Cannot drop the procedure '{Name(m, "d")}', because it does not exist or you do not have permission.");
@@ -345,7 +347,7 @@ public class SqlEngine
 
     private static void DropColumnsIn(Database db, Table table, string body)
     {
-        var columns = SplitTopLevel(body).Select(n => R(N("c")).Match(n.Trim())).Select(c => c.Success ? Name(c, "c") : throw Syntax(body))
+        var columns = SplitTopLevel(body).Select(n => NamePattern.Match(n.Trim())).Select(c => c.Success ? Name(c, "c") : throw Syntax(body))
             .Select(n => table.Columns.FirstOrDefault(c => Same(c.Name, n)) ?? throw new SqlFailure(4924, $"ALTER TABLE DROP COLUMN failed because column '{n}' does not exist in table '{table.Name}'.")).ToList();
         foreach (var column in columns)
         {
@@ -379,7 +381,7 @@ public class SqlEngine
     private static int InsertIn(Database db, Match m)
     {
         var table = FindTable(db, Name(m, "t")) ?? throw InvalidObject(Name(m, "t"));
-        var columns = SplitTopLevel(m.Groups["cols"].Value).Select(n => R(N("c")).Match(n.Trim()))
+        var columns = SplitTopLevel(m.Groups["cols"].Value).Select(n => NamePattern.Match(n.Trim()))
             .Select(c => c.Success ? ReadColumn(table, Name(c, "c")) : throw Syntax(m.Groups["cols"].Value)).ToList();
         var identity = columns.FirstOrDefault(c => c.IsIdentity);
         if (identity != null) throw new SqlFailure(544, $"Cannot insert explicit value for identity column in table '{table.Name}' when IDENTITY_INSERT is set to OFF.");
@@ -441,7 +443,7 @@ public class SqlEngine
 
     private static Column ParseColumn(string definition, Table table, IEnumerable<Column> existing)
     {
-        var m = R(ColumnDefinition).Match(definition.Trim());
+        var m = ColumnPattern.Match(definition.Trim());
         if (!m.Success) throw Syntax(definition);
         var name = Name(m, "col");
         if (existing.Any(c => Same(c.Name, name)))
