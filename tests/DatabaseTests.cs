@@ -86,7 +86,8 @@ public class DatabaseTests : IClassFixture<DatabaseTests.Server>
         Assert.Equal(("Item", "Id", true), (columns[4].FKTableName, columns[4].FKTablePKName, columns[4].IsNullable));
         Assert.Null(columns[3].FKTableName);
         Assert.True(viewer.HasData("Line"));
-        Assert.Empty(viewer.GetStoredProceduresNamesFor("Item"));
+        Assert.Equal(new[] { "GetItems" }, viewer.GetStoredProceduresNamesFor("Item"));
+        Assert.Empty(viewer.GetStoredProceduresNamesFor("Line"));
         Assert.Empty(viewer.GetDbColumnsFor("master"));
     }
 

@@ -120,8 +120,8 @@ public class DatabaseScripter
 
         switch (this.DatabaseConnection.DatabaseType)
         {
-            // Both SQL Server 2008 types produce the same script, with the WITH options and the ON
-            // [PRIMARY] filegroup.
+            // Both SQL Server 2008 types produce the same script, with the ON [PRIMARY] filegroup,
+            // and the key's WITH options when there is a primary key.
             case DatabaseTypes.SqlServer2008Serge:
             case DatabaseTypes.SqlServer2008:
                 sb.AppendFormat("CREATE TABLE [dbo].[{0}]", tableName).AppendLine();
@@ -132,8 +132,8 @@ public class DatabaseScripter
                 if (PK != null)
                 {
                     sb.AppendFormat("\tCONSTRAINT [PK_{0}] PRIMARY KEY CLUSTERED ([{1}] ASC)", tableName, PK.ColumnName).AppendLine();
+                    sb.AppendLine("\tWITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]");
                 }
-                sb.AppendLine("\tWITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]");
                 sb.AppendLine(") ON [PRIMARY]");
                 break;
             // The Azure script leaves out the WITH options and the filegroup clauses, which the

@@ -43,7 +43,7 @@ public class DatabaseViewer
             // Every LEFT JOIN row becomes its own DbColumn, so a column may appear more than once
             // when joins return several matches. Rows are ordered by table and then by column
             // position.
-            var cmd = new SqlCommand("SELECT sys.tables.name AS tableName, sys.columns.name AS columnName, sys.columns.is_identity, sys.columns.is_nullable, sys.types.name AS typeName, sys.columns.max_length, sys.columns.precision, sys.columns.scale, fkTable.name AS fkTableName, fkColumn.name AS fkColumnName, CASE WHEN sys.index_columns.column_id IS NULL THEN 0 ELSE 1 END AS isPK FROM sys.columns JOIN sys.tables ON sys.columns.object_id = sys.tables.object_id JOIN sys.types ON sys.columns.system_type_id = sys.types.system_type_id LEFT OUTER JOIN sys.foreign_key_columns ON sys.tables.object_id = sys.foreign_key_columns.parent_object_id AND sys.columns.column_id = sys.foreign_key_columns.parent_column_id LEFT OUTER JOIN sys.tables AS fkTable ON sys.foreign_key_columns.referenced_object_id = fkTable.object_id LEFT OUTER JOIN sys.columns AS fkColumn ON sys.foreign_key_columns.referenced_column_id = fkColumn.column_id AND sys.foreign_key_columns.referenced_object_id = fkColumn.object_id LEFT OUTER JOIN sys.key_constraints ON sys.tables.object_id = sys.key_constraints.parent_object_id LEFT OUTER JOIN sys.index_columns ON sys.key_constraints.parent_object_id = sys.index_columns.object_id AND sys.columns.column_id = sys.index_columns.column_id ORDER BY sys.tables.name, sys.columns.column_id", connection);
+            var cmd = new SqlCommand("SELECT sys.tables.name AS tableName, sys.columns.name AS columnName, sys.columns.is_identity, sys.columns.is_nullable, sys.types.name AS typeName, sys.columns.max_length, sys.columns.precision, sys.columns.scale, fkTable.name AS fkTableName, fkColumn.name AS fkColumnName, CASE WHEN sys.index_columns.column_id IS NULL THEN 0 ELSE 1 END AS isPK FROM sys.columns JOIN sys.tables ON sys.columns.object_id = sys.tables.object_id JOIN sys.types ON sys.columns.system_type_id = sys.types.system_type_id LEFT OUTER JOIN sys.foreign_key_columns ON sys.tables.object_id = sys.foreign_key_columns.parent_object_id AND sys.columns.column_id = sys.foreign_key_columns.parent_column_id LEFT OUTER JOIN sys.tables AS fkTable ON sys.foreign_key_columns.referenced_object_id = fkTable.object_id LEFT OUTER JOIN sys.columns AS fkColumn ON sys.foreign_key_columns.referenced_column_id = fkColumn.column_id AND sys.foreign_key_columns.referenced_object_id = fkColumn.object_id LEFT OUTER JOIN sys.key_constraints ON sys.tables.object_id = sys.key_constraints.parent_object_id AND sys.key_constraints.type = 'PK' LEFT OUTER JOIN sys.index_columns ON sys.key_constraints.parent_object_id = sys.index_columns.object_id AND sys.key_constraints.unique_index_id = sys.index_columns.index_id AND sys.columns.column_id = sys.index_columns.column_id ORDER BY sys.tables.name, sys.columns.column_id", connection);
 
             var dataReader = cmd.ExecuteReader();
             while (dataReader.Read())
@@ -74,9 +74,9 @@ public class DatabaseViewer
         {
             connection.Open();
 
-            // Only procedures whose parent object is the named table are returned, by matching
-            // parent_object_id.
-            var cmd = new SqlCommand("SELECT sys.procedures.name FROM sys.procedures JOIN sys.tables ON sys.procedures.parent_object_id = sys.tables.object_id WHERE sys.tables.name = @tableName", connection);
+            // Only procedures that depend on the named table, through sys.sql_expression_dependencies,
+            // are returned.
+            var cmd = new SqlCommand("SELECT DISTINCT sys.procedures.name FROM sys.procedures JOIN sys.sql_expression_dependencies ON sys.procedures.object_id = sys.sql_expression_dependencies.referencing_id JOIN sys.tables ON sys.sql_expression_dependencies.referenced_id = sys.tables.object_id WHERE sys.tables.name = @tableName", connection);
             cmd.Parameters.AddWithValue("@tableName", tableName);
             var dataReader = cmd.ExecuteReader();
             while (dataReader.Read())

@@ -51,7 +51,8 @@ public class SqlEngine
     {
         public string Name;
         public List<Table> Tables = new List<Table>();
-        public List<string> Procedures = new List<string>();
+        // name and text after AS, in the order created
+        public Dictionary<string, string> Procedures = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     }
 
     private sealed class Table
@@ -121,11 +122,12 @@ public class SqlEngine
     private static readonly Regex AddColumns = R($@"ALTER\s+TABLE\s+{N("t")}\s+ADD\s+(?<body>.+)");
     private static readonly Regex Update = R($@"UPDATE\s+{N("t")}\s+SET\s+{N("c")}\s*=\s*(?<v>{Literal})\s+WHERE\s+{N("w")}\s+IS\s+NULL");
     private static readonly Regex Insert = R($@"INSERT\s+INTO\s+{N("t")}\s*\((?<cols>[^)]*)\)\s*VALUES\s*(?<rows>.+)");
-    private static readonly Regex CreateProcedure = R($@"CREATE\s+PROC(?:EDURE)?\s+{N("p")}\s.*?\bAS\b.*");
+    private static readonly Regex CreateProcedure = R($@"CREATE\s+PROC(?:EDURE)?\s+{N("p")}\s.*?\bAS\b(?<body>.*)");
     private static readonly Regex DropProcedure = R($@"IF\s+EXISTS\s*\(\s*SELECT\s+\*\s+FROM\s+sys\.objects\s+WHERE\s+object_id\s*=\s*OBJECT_ID\s*\(\s*N'(?<p>(?:[^']|'')+)'\s*\)\s+AND\s+type\s+in\s*\(\s*N'P'\s*,\s*N'PC'\s*\)\s*\)\s*DROP\s+PROCEDURE\s+{N("d")}");
     private static readonly Regex RowCount = R($@"SELECT\s+COUNT\(\*\)\s+AS\s+'RowCount'\s+FROM\s+{N("t")}");
     private static readonly Regex ColumnPattern = R(ColumnDefinition);
     private static readonly Regex NamePattern = R(N("c"));
+    private static readonly Regex References = new Regex($@"(?<![@\w]){N("c")}", RegexOptions.IgnoreCase);
     private static readonly Regex Tuple = new Regex($@"\(\s*(?<v>{Literal})(?:\s*,\s*(?<v>{Literal}))*\s*\)", RegexOptions.IgnoreCase);
 
     private readonly object _lock = new object();
@@ -246,16 +248,16 @@ public class SqlEngine
             {
                 var name = Name(m, "p");
                 if (ObjectExists(db, name)) throw AlreadyExists(name);
-                db.Procedures.Add(name);
+                db.Procedures.Add(name, m.Groups["body"].Value);
             }
             else if ((m = DropProcedure.Match(text)).Success)
             {
                 var tested = NamePattern.Match(m.Groups["p"].Value.Replace("''", "'"));
                 var name = tested.Success ? Name(tested, "c") : null;
-                if (db.Procedures.Any(p => Same(p, name)))
+                if (db.Procedures.Keys.Any(p => Same(p, name)))
                 {
                     if (!Same(name, Name(m, "d"))) throw new SqlFailure(3701, $"Cannot drop the procedure '{Name(m, "d")}', because it does not exist or you do not have permission.");
-                    db.Procedures.RemoveAll(p => Same(p, name));
+                    db.Procedures.Remove(name);
                 }
             }
             else if (flat == "SELECT sys.databases.name AS name FROM sys.databases")
@@ -268,12 +270,14 @@ public class SqlEngine
             {
                 return new Outcome { Result = Columns(db) };
             }
-            else if (flat.StartsWith("SELECT sys.procedures.name FROM sys.procedures JOIN sys.tables ON sys.procedures.parent_object_id = sys.tables.object_id WHERE sys.tables.name = @tableName"))
+            else if (flat == "SELECT DISTINCT sys.procedures.name FROM sys.procedures JOIN sys.sql_expression_dependencies ON sys.procedures.object_id = sys.sql_expression_dependencies.referencing_id JOIN sys.tables ON sys.sql_expression_dependencies.referenced_id = sys.tables.object_id WHERE sys.tables.name = @tableName")
             {
                 if (!parameters.ContainsKey("@tableName")) throw new SqlFailure(137, "Must declare the scalar variable \"@tableName\".", 15);
-                // In SQL Server a procedure has no parent object (its parent_object_id is 0), so the
-                // join finds no table for any procedure and no row comes back.
-                return new Outcome { Result = new ResultSet { Names = new[] { "name" }, Types = new[] { "nvarchar" } } };
+                // A procedure depends on each existing table that its text names
+                var table = FindTable(db, parameters["@tableName"]);
+                var result = new ResultSet { Names = new[] { "name" }, Types = new[] { "nvarchar" } };
+                result.Rows.AddRange(db.Procedures.Where(p => table != null && References.Matches(p.Value).Any(r => Same(Name(r, "c"), table.Name))).Select(p => new object[] { p.Key }));
+                return new Outcome { Result = result };
             }
             else if ((m = RowCount.Match(text)).Success)
             {
@@ -294,8 +298,7 @@ public class SqlEngine
     {
         if (ObjectExists(db, name)) throw AlreadyExists(name);
         var table = new Table { Name = name };
-        body = Regex.Replace(body, @"\s*WITH\s*\([^)]*\)\s*ON\s+\[PRIMARY\]\s*$", string.Empty, RegexOptions.IgnoreCase);
-        var pk = new Regex($@",?\s*CONSTRAINT\s+{N("k")}\s+PRIMARY\s+KEY(?:\s+(?:NON)?CLUSTERED)?\s*\(\s*{N("c")}(?:\s+(?:ASC|DESC))?\s*\)\s*$", RegexOptions.IgnoreCase).Match(body);
+        var pk = new Regex($@",?\s*CONSTRAINT\s+{N("k")}\s+PRIMARY\s+KEY(?:\s+(?:NON)?CLUSTERED)?\s*\(\s*{N("c")}(?:\s+(?:ASC|DESC))?\s*\)(?:\s*WITH\s*\([^)]*\)\s*ON\s+\[PRIMARY\])?\s*$", RegexOptions.IgnoreCase).Match(body);
         if (pk.Success) body = body.Substring(0, pk.Index);
         foreach (var definition in SplitTopLevel(body)) table.Columns.Add(ParseColumn(definition, table, table.Columns));
         if (pk.Success)
@@ -551,7 +554,7 @@ public class SqlEngine
 
     private static bool ObjectExists(Database db, string name)
     {
-        return db.Tables.Any(t => Same(t.Name, name) || Same(t.PkName, name) || t.ForeignKeys.Any(k => Same(k.Name, name))) || db.Procedures.Any(p => Same(p, name));
+        return db.Tables.Any(t => Same(t.Name, name) || Same(t.PkName, name) || t.ForeignKeys.Any(k => Same(k.Name, name))) || db.Procedures.Keys.Any(p => Same(p, name));
     }
 
     private static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
