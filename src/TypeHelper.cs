@@ -51,6 +51,8 @@ namespace jalneLin.Filing.CommonLayer.Core
                 case "int": return SqlDbType.Int;
                 case "long": return SqlDbType.BigInt;
                 case "decimal": return SqlDbType.Decimal;
+                case "byte": return SqlDbType.TinyInt;
+                case "float": return SqlDbType.Real;
                 case "double": return SqlDbType.Float;
                 case "datetime": return SqlDbType.DateTime;
                 case "string": default: return SqlDbType.VarChar;
@@ -176,7 +178,7 @@ namespace jalneLin.Filing.CommonLayer.Core
             }
             else if (type.GetEvent(memberName, bindingFlags) != null)
             {
-                var eventDelegate = (MulticastDelegate)target.GetType().GetField(memberName, bindingFlags).GetValue(target);
+                var eventDelegate = (MulticastDelegate)type.GetEvent(memberName, bindingFlags).DeclaringType.GetField(memberName, bindingFlags).GetValue(target);
                 if (eventDelegate != null)
                 {
                     foreach (var handler in eventDelegate.GetInvocationList())

@@ -30,6 +30,11 @@ public class FileTests
         {
             Assert.Equal(bytes, decrypted.ReadToEnd());
         }
+        FileEncryption.Encrypt(new MemoryStream(new byte[] { 1, 2 }), file);
+        using (var shorter = FileEncryption.Decrypt(file))
+        {
+            Assert.Equal(new byte[] { 1, 2 }, shorter.ReadToEnd());
+        }
     }
 
     [Fact]

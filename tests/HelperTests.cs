@@ -118,9 +118,9 @@ public class HelperTests
         Assert.Equal("0 seconds ago", DateTime.UtcNow.Recency());
         Assert.Equal(new DateTime(2026, 1, 15, 4, 0, 0), new DateTime(2026, 1, 15, 12, 0, 0, DateTimeKind.Utc).ToPST());
         Assert.Equal(new DateTime(2026, 7, 15, 5, 0, 0), new DateTime(2026, 7, 15, 12, 0, 0, DateTimeKind.Utc).ToPST());
-        Assert.Equal(2, new DateTime(2026, 1, 10).WeekOfYear());
-        Assert.Equal(52, new DateTime(2026, 1, 1).WeekOfYear());
-        Assert.Equal(1, new DateTime(2026, 12, 30).WeekOfYear());
+        Assert.Equal((1, 2), (new DateTime(2026, 1, 10).WeekOfYear(), new DateTime(2026, 1, 11).WeekOfYear()));
+        Assert.Equal((53, 53), (new DateTime(2025, 12, 31).WeekOfYear(), new DateTime(2026, 1, 1).WeekOfYear()));
+        Assert.Equal((52, 1), (new DateTime(2026, 12, 30).WeekOfYear(), new DateTime(2024, 12, 31).WeekOfYear()));
         Assert.Equal(2.35, 2.346m.ToDouble(2));
     }
 

@@ -97,7 +97,7 @@ public class ModelTests
         Assert.Equal("GET", typeof(Foo).GetCustomAttribute<APIVerbAttribute>("Get").Verb);
         Assert.Null(TypeHelper.GetCustomAttribute<APIVerbAttribute>(typeof(Foo).GetMethod("Twice")));
         Assert.Equal(("long", SqlDbType.BigInt), (typeof(long).GetPrimitiveName(), typeof(long).GetSqlDbType()));
-        Assert.Equal(("float", SqlDbType.VarChar), (typeof(float).GetPrimitiveName(), typeof(float).GetSqlDbType()));
+        Assert.Equal(("float", SqlDbType.Real), (typeof(float).GetPrimitiveName(), typeof(float).GetSqlDbType()));
         Assert.Equal(("DateTime", SqlDbType.DateTime), (typeof(DateTime).GetPrimitiveName(), typeof(DateTime).GetSqlDbType()));
         Assert.True(typeof(List<int>).IsExtendsOrImplements(typeof(IEnumerable<int>)));
         Assert.False(typeof(int).IsExtendsOrImplements(typeof(string)));
@@ -145,11 +145,14 @@ public class ModelTests
         var amount = new UpdateResult();
         amount.SetValue("Amount", "2.5", item);
         var due = new UpdateResult();
-        due.SetValue("Due", "not a date", item);
+        due.SetValue("Due", "", item);
 
         Assert.Equal((true, "new", DateTime.MinValue, 2.5f, (DateTime?)null), (item.Active, item.Name, item.When, item.Amount, item.Due));
         Assert.Equal((true, "2.50"), (amount.Changed, amount.Display));
         Assert.Equal((true, null), (due.Changed, due.Display));
+        var cleared = new UpdateResult();
+        cleared.SetValue("Name", null, item);
+        Assert.Equal((true, null), (cleared.Changed, item.Name));
         Assert.Equal("Field not found", Assert.Throws<Exception>(() => new UpdateResult().SetValue("Big", "1", item)).Message);
         foreach (var field in new[] { "Active", "Count", "Amount", "When" })
         {

@@ -47,16 +47,16 @@ namespace jalneLin.Filing.CommonLayer.Core.Extensions
 
         public static int WeekOfYear(this DateTime d)
         {
-            if (d.Month == 12 && d.Day > 28)
+            if (d.Month == 12 && d.Day - (int)d.DayOfWeek > 28)
                 return 1;
 
             DateTime dt = new DateTime(d.Year, 1, 4);
             while ((int)dt.DayOfWeek != 0) { dt = dt.AddDays(-1); }
 
             if (d < dt)
-                return 52;
+                return new DateTime(d.Year - 1, 12, 31).WeekOfYear();
 
-            return ((d.Date.Subtract(dt).Days + 1) / 7) + 1;
+            return (d.Date.Subtract(dt).Days / 7) + 1;
         }
 
         #endregion

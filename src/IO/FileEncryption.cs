@@ -12,7 +12,7 @@ namespace jalneLin.Filing.CommonLayer.Core.IO
             string[] parts = outputFileName.Split('\\', '/');
             string encryption_key = parts[parts.Length-1].Substring(0,8);
 
-            FileStream outFile = new FileStream(outputFileName, FileMode.OpenOrCreate, FileAccess.Write);
+            using FileStream outFile = new FileStream(outputFileName, FileMode.Create, FileAccess.Write);
 
             inStream.Seek(0, SeekOrigin.Begin);
 
@@ -27,7 +27,7 @@ namespace jalneLin.Filing.CommonLayer.Core.IO
             ICryptoTransform transform = provider.CreateEncryptor();
 
             // Create cryptographic stream with the specified buffer size.
-            CryptoStream outStream = new CryptoStream(outFile, transform, CryptoStreamMode.Write);
+            using CryptoStream outStream = new CryptoStream(outFile, transform, CryptoStreamMode.Write);
 
             byte[] bin = new byte[inStream.Length];
             inStream.Read(bin, 0, bin.Length);

@@ -22,8 +22,9 @@ namespace jalneLin.Filing.CommonLayer.Core.Serialization
             string folderName = folder.FullName;
             string fileName = string.Format("Serialization {0:yyyyMMdd-HHmm} {1:yyyMMdd-HHmm}.zip", folder.LastWriteTime, DateTime.UtcNow);
 
+            using FileStream zipFile = File.Create(Path.Combine(folder.Parent.FullName, fileName));
             ZipOutputStream zipStream =
-                new ZipOutputStream(File.Create(Path.Combine(folder.Parent.FullName, fileName)));
+                new ZipOutputStream(zipFile);
 
             zipStream.SetLevel(9);
 

@@ -34,14 +34,14 @@ namespace jalneLin.Filing.CommonLayer.Core.Serialization
                     if (!file.Directory.Exists)
                         file.Directory.Create();
 
-                    lock (file)
+                    lock (_folder)
                         using (StreamWriter sw = file.AppendText())
                         {
                             sw.WriteLine("{1} Log - {0:MM/dd/yyyy HH:mm:ss} ", DateTime.UtcNow, fileName);
                         }
                 }
 
-                lock (file)
+                lock (_folder)
                 {
                     using (StreamWriter sw = file.AppendText())
                     {

@@ -219,6 +219,9 @@ namespace jalneLin.Filing.CommonLayer.Core.Utility
                 Display = newValue.ToString("MM/dd/yyyy");
                 model.GetType().GetProperty(fieldName).SetValue(model, newValue, null);
             }
+            // --- Throw if Data not empty and not in correct format
+            else if (!data.IsNullOrEmpty())
+                throw new Exception("The data is in the wrong format");
             else if (modelValue.HasValue)
             {
                 Changed = true;
@@ -251,7 +254,7 @@ namespace jalneLin.Filing.CommonLayer.Core.Utility
                 if (data != modelValue.ToString())
                 {
                     Changed = true;
-                    Display = data.ToString();
+                    Display = data;
                     model.GetType().GetProperty(fieldName).SetValue(model, data, null);
                 }
             }
