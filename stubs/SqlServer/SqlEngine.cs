@@ -254,7 +254,7 @@ public class SqlEngine
             {
                 var tested = NamePattern.Match(m.Groups["p"].Value.Replace("''", "'"));
                 var name = tested.Success ? Name(tested, "c") : null;
-                if (db.Procedures.Keys.Any(p => Same(p, name)))
+                if (name != null && db.Procedures.ContainsKey(name))
                 {
                     if (!Same(name, Name(m, "d"))) throw new SqlFailure(3701, $"Cannot drop the procedure '{Name(m, "d")}', because it does not exist or you do not have permission.");
                     db.Procedures.Remove(name);
@@ -554,7 +554,7 @@ public class SqlEngine
 
     private static bool ObjectExists(Database db, string name)
     {
-        return db.Tables.Any(t => Same(t.Name, name) || Same(t.PkName, name) || t.ForeignKeys.Any(k => Same(k.Name, name))) || db.Procedures.Keys.Any(p => Same(p, name));
+        return db.Tables.Any(t => Same(t.Name, name) || Same(t.PkName, name) || t.ForeignKeys.Any(k => Same(k.Name, name))) || db.Procedures.ContainsKey(name);
     }
 
     private static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
