@@ -71,14 +71,14 @@ namespace jalneLin.Filing.CommonLayer.Core
 
         public static string ContentsToString<TSource>(this IEnumerable<TSource> source)
         {
-            var Builder = new StringBuilder();
+            var builder = new StringBuilder();
 
-            foreach (var Item in source)
+            foreach (var item in source)
 	        {
-		        Builder.AppendLine(Item.ToString());
+		        builder.AppendLine(item.ToString());
 	        }
 
-            return Builder.ToString();
+            return builder.ToString();
         }
 
         /// <summary>

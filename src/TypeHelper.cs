@@ -128,7 +128,7 @@ namespace jalneLin.Filing.CommonLayer.Core
         public static object InvokeMember(this Type type, string memberName, object target, BindingFlags restrictions, params object[] arguments)
         {
             var isConstructor = memberName.IsNullOrEmpty();
-            var isInstance = !isConstructor && target == null;
+            var isStatic = !isConstructor && target == null;
 
             if (isConstructor && target != null)
             {
@@ -140,7 +140,7 @@ namespace jalneLin.Filing.CommonLayer.Core
                 throw new Exception("Cannot invoke a static member if the memberName is null or empty.");
             }
 
-            if (isInstance && restrictions.HasFlag(BindingFlags.Instance))
+            if (isStatic && restrictions.HasFlag(BindingFlags.Instance))
             {
                 throw new Exception("Cannot invoke an instance member if target is null.");
             }
@@ -196,7 +196,7 @@ namespace jalneLin.Filing.CommonLayer.Core
             {
                 bindingFlags = bindingFlags.AddFlag(arguments.Any() ? BindingFlags.SetProperty : BindingFlags.GetProperty);
             }
-            else if (type.GetMethods(bindingFlags).Any(MethodInfo => MethodInfo.Name == memberName))
+            else if (type.GetMethods(bindingFlags).Any(methodInfo => methodInfo.Name == memberName))
             {
                 bindingFlags = bindingFlags.AddFlag(BindingFlags.InvokeMethod);
             }

@@ -33,7 +33,7 @@ public class IO
                 dirResult = new DirectoryInfo(path);
                 break;
             case FilesOrigins.FromConfig:
-                var configValue = jalneLin.Filing.CommonLayer.Core.Utility.Config.Instance.GetAppSetting(path);
+                var configValue = Config.Instance.GetAppSetting(path);
                 // With FromConfig, path holds the setting key, and it is replaced by the setting's
                 // value.
                 if (configValue.IsNullOrEmpty()) throw new Exception("The app config key [" + path + "] does not exist.");
@@ -87,7 +87,7 @@ public class IO
         {
             // FromPath has no case here, so path and fileName are used as given.
             case FilesOrigins.FromConfig:
-                var configValue = jalneLin.Filing.CommonLayer.Core.Utility.Config.Instance.GetAppSetting(path);
+                var configValue = Config.Instance.GetAppSetting(path);
                 if (configValue.IsNullOrEmpty()) throw new Exception("The app config key [" + path + "] does not exist.");
                 path = configValue;
                 break;

@@ -115,7 +115,7 @@ public class DatabaseScripter
     {
         // SingleOrDefault throws if more than one column is marked IsPK, so only a single-column
         // primary key can be scripted. If no column is marked, no constraint is written.
-        var PK = columns.SingleOrDefault(c => c.IsPK);
+        var pk = columns.SingleOrDefault(c => c.IsPK);
         var sb = new StringBuilder();
 
         switch (this.DatabaseConnection.DatabaseType)
@@ -129,9 +129,9 @@ public class DatabaseScripter
                 // Column lines are joined with ",\n" and the last one gets no trailing comma, so
                 // the CONSTRAINT line after it follows a column with no comma between them.
                 sb.AppendLine(string.Join(",\n", columns.Select(c => string.Format("\t[{0}] {1} {2}{3}", c.ColumnName, c.SqlDataTypeAndSize, c.IsIdentity ? "IDENTITY(1,1) " : string.Empty, c.IsNullable ? "NULL" : "NOT NULL")).ToArray()));
-                if (PK != null)
+                if (pk != null)
                 {
-                    sb.AppendFormat("\tCONSTRAINT [PK_{0}] PRIMARY KEY CLUSTERED ([{1}] ASC)", tableName, PK.ColumnName).AppendLine();
+                    sb.AppendFormat("\tCONSTRAINT [PK_{0}] PRIMARY KEY CLUSTERED ([{1}] ASC)", tableName, pk.ColumnName).AppendLine();
                     sb.AppendLine("\tWITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]");
                 }
                 sb.AppendLine(") ON [PRIMARY]");
@@ -142,9 +142,9 @@ public class DatabaseScripter
                 sb.AppendFormat("CREATE TABLE [dbo].[{0}]", tableName).AppendLine();
                 sb.AppendLine("(");
                 sb.AppendLine(string.Join(",\n", columns.Select(c => string.Format("\t[{0}] {1} {2}{3}", c.ColumnName, c.SqlDataTypeAndSize, c.IsIdentity ? "IDENTITY(1,1) " : string.Empty, c.IsNullable ? "NULL" : "NOT NULL")).ToArray()));
-                if (PK != null)
+                if (pk != null)
                 {
-                    sb.AppendFormat("\tCONSTRAINT [PK_{0}] PRIMARY KEY CLUSTERED ([{1}] ASC)", tableName, PK.ColumnName).AppendLine();
+                    sb.AppendFormat("\tCONSTRAINT [PK_{0}] PRIMARY KEY CLUSTERED ([{1}] ASC)", tableName, pk.ColumnName).AppendLine();
                 }
                 sb.AppendLine(")");
                 break;

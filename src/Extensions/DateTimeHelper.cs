@@ -51,7 +51,7 @@ namespace jalneLin.Filing.CommonLayer.Core.Extensions
                 return 1;
 
             DateTime dt = new DateTime(d.Year, 1, 4);
-            while ((int)dt.DayOfWeek != 0) { dt = dt.AddDays(-1); }
+            while (dt.DayOfWeek != DayOfWeek.Sunday) { dt = dt.AddDays(-1); }
 
             if (d < dt)
                 return new DateTime(d.Year - 1, 12, 31).WeekOfYear();
