@@ -98,36 +98,36 @@ public class SqlEngine
 
     // sys.types: the rows joined on system_type_id, where sysname shares nvarchar's id
     private static readonly (string Name, int Id)[] SysTypes = FixedTypes.Select(t => (t.Key, t.Value[0]))
-        .Concat(SizedTypes.Select(t => (t.Key, t.Value))).Append(("sysname", 231)).OrderBy(t => t.Item1).ToArray();
+        .Concat(SizedTypes.Select(t => (t.Key, t.Value))).Append(("sysname", SizedTypes["nvarchar"])).OrderBy(t => t.Item1).ToArray();
 
     private const string Bracketed = @"\[(?:[^\]]|\]\])+\]";
     private const string Literal = @"N?'(?:[^']|'')*'|-?\d+(?:\.\d+)?|NULL";
     private static readonly string ColumnDefinition = $@"(?<col>{Bracketed}|\w+)\s+(?<type>\w+)(?:\s*\(\s*(?<a>\d+|max)\s*(?:,\s*(?<b>\d+)\s*)?\))?\s*(?<identity>IDENTITY\s*\(\s*1\s*,\s*1\s*\))?\s*(?<null>NOT\s+NULL|NULL)?";
 
-    private static string N(string group) => $@"(?:\[dbo\]\.|dbo\.)?(?<{group}>{Bracketed}|\w+)";
+    private static string ObjectName(string group) => $@"(?:\[dbo\]\.|dbo\.)?(?<{group}>{Bracketed}|\w+)";
 
-    private static Regex R(string pattern) => new Regex("^" + pattern + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+    private static Regex Anchored(string pattern) => new Regex("^" + pattern + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
-    private static readonly Regex CreateDatabase = R($@"CREATE\s+DATABASE\s+{N("db")}");
-    private static readonly Regex DropDatabase = R($@"DROP\s+DATABASE\s+{N("db")}");
-    private static readonly Regex Use = R($@"USE\s+{N("db")}");
-    private static readonly Regex SetOptions = R(@"(?:SET\s+\w+\s+(?:ON|OFF)\s*)+");
-    private static readonly Regex CreateTable = R($@"CREATE\s+TABLE\s+{N("t")}\s*\((?<body>.*)\)(?:\s*ON\s+\[PRIMARY\])?");
-    private static readonly Regex DropTable = R($@"DROP\s+TABLE\s+{N("t")}");
-    private static readonly Regex Rename = R(@"(?:EXEC(?:UTE)?\s+)?SP_RENAME\s+N?'(?<from>(?:[^']|'')+)'\s*,\s*N?'(?<to>(?:[^']|'')+)'");
-    private static readonly Regex AddForeignKey = R($@"ALTER\s+TABLE\s+{N("t")}\s+(?:WITH\s+CHECK\s+)?ADD\s+CONSTRAINT\s+{N("k")}\s+FOREIGN\s+KEY\s*\(\s*{N("c")}\s*\)\s*REFERENCES\s+{N("rt")}\s*\(\s*{N("rc")}\s*\)");
-    private static readonly Regex DropConstraint = R($@"ALTER\s+TABLE\s+{N("t")}\s+DROP\s+CONSTRAINT\s+{N("k")}");
-    private static readonly Regex DropColumns = R($@"ALTER\s+TABLE\s+{N("t")}\s+DROP\s+COLUMN\s+(?<body>.+)");
-    private static readonly Regex AlterColumn = R($@"ALTER\s+TABLE\s+{N("t")}\s+ALTER\s+COLUMN\s+(?<body>.+)");
-    private static readonly Regex AddColumns = R($@"ALTER\s+TABLE\s+{N("t")}\s+ADD\s+(?<body>.+)");
-    private static readonly Regex Update = R($@"UPDATE\s+{N("t")}\s+SET\s+{N("c")}\s*=\s*(?<v>{Literal})\s+WHERE\s+{N("w")}\s+IS\s+NULL");
-    private static readonly Regex Insert = R($@"INSERT\s+INTO\s+{N("t")}\s*\((?<cols>[^)]*)\)\s*VALUES\s*(?<rows>.+)");
-    private static readonly Regex CreateProcedure = R($@"CREATE\s+PROC(?:EDURE)?\s+{N("p")}\s.*?\bAS\b(?<body>.*)");
-    private static readonly Regex DropProcedure = R($@"IF\s+EXISTS\s*\(\s*SELECT\s+\*\s+FROM\s+sys\.objects\s+WHERE\s+object_id\s*=\s*OBJECT_ID\s*\(\s*N'(?<p>(?:[^']|'')+)'\s*\)\s+AND\s+type\s+in\s*\(\s*N'P'\s*,\s*N'PC'\s*\)\s*\)\s*DROP\s+PROCEDURE\s+{N("d")}");
-    private static readonly Regex RowCount = R($@"SELECT\s+COUNT\(\*\)\s+AS\s+'RowCount'\s+FROM\s+{N("t")}");
-    private static readonly Regex ColumnPattern = R(ColumnDefinition);
-    private static readonly Regex NamePattern = R(N("c"));
-    private static readonly Regex References = new Regex($@"(?<![@\w]){N("c")}", RegexOptions.IgnoreCase);
+    private static readonly Regex CreateDatabase = Anchored($@"CREATE\s+DATABASE\s+{ObjectName("db")}");
+    private static readonly Regex DropDatabase = Anchored($@"DROP\s+DATABASE\s+{ObjectName("db")}");
+    private static readonly Regex Use = Anchored($@"USE\s+{ObjectName("db")}");
+    private static readonly Regex SetOptions = Anchored(@"(?:SET\s+\w+\s+(?:ON|OFF)\s*)+");
+    private static readonly Regex CreateTable = Anchored($@"CREATE\s+TABLE\s+{ObjectName("t")}\s*\((?<body>.*)\)(?:\s*ON\s+\[PRIMARY\])?");
+    private static readonly Regex DropTable = Anchored($@"DROP\s+TABLE\s+{ObjectName("t")}");
+    private static readonly Regex Rename = Anchored(@"(?:EXEC(?:UTE)?\s+)?SP_RENAME\s+N?'(?<from>(?:[^']|'')+)'\s*,\s*N?'(?<to>(?:[^']|'')+)'");
+    private static readonly Regex AddForeignKey = Anchored($@"ALTER\s+TABLE\s+{ObjectName("t")}\s+(?:WITH\s+CHECK\s+)?ADD\s+CONSTRAINT\s+{ObjectName("k")}\s+FOREIGN\s+KEY\s*\(\s*{ObjectName("c")}\s*\)\s*REFERENCES\s+{ObjectName("rt")}\s*\(\s*{ObjectName("rc")}\s*\)");
+    private static readonly Regex DropConstraint = Anchored($@"ALTER\s+TABLE\s+{ObjectName("t")}\s+DROP\s+CONSTRAINT\s+{ObjectName("k")}");
+    private static readonly Regex DropColumns = Anchored($@"ALTER\s+TABLE\s+{ObjectName("t")}\s+DROP\s+COLUMN\s+(?<body>.+)");
+    private static readonly Regex AlterColumn = Anchored($@"ALTER\s+TABLE\s+{ObjectName("t")}\s+ALTER\s+COLUMN\s+(?<body>.+)");
+    private static readonly Regex AddColumns = Anchored($@"ALTER\s+TABLE\s+{ObjectName("t")}\s+ADD\s+(?<body>.+)");
+    private static readonly Regex Update = Anchored($@"UPDATE\s+{ObjectName("t")}\s+SET\s+{ObjectName("c")}\s*=\s*(?<v>{Literal})\s+WHERE\s+{ObjectName("w")}\s+IS\s+NULL");
+    private static readonly Regex Insert = Anchored($@"INSERT\s+INTO\s+{ObjectName("t")}\s*\((?<cols>[^)]*)\)\s*VALUES\s*(?<rows>.+)");
+    private static readonly Regex CreateProcedure = Anchored($@"CREATE\s+PROC(?:EDURE)?\s+{ObjectName("p")}\s.*?\bAS\b(?<body>.*)");
+    private static readonly Regex DropProcedure = Anchored($@"IF\s+EXISTS\s*\(\s*SELECT\s+\*\s+FROM\s+sys\.objects\s+WHERE\s+object_id\s*=\s*OBJECT_ID\s*\(\s*N'(?<p>(?:[^']|'')+)'\s*\)\s+AND\s+type\s+in\s*\(\s*N'P'\s*,\s*N'PC'\s*\)\s*\)\s*DROP\s+PROCEDURE\s+{ObjectName("d")}");
+    private static readonly Regex RowCount = Anchored($@"SELECT\s+COUNT\(\*\)\s+AS\s+'RowCount'\s+FROM\s+{ObjectName("t")}");
+    private static readonly Regex ColumnPattern = Anchored(ColumnDefinition);
+    private static readonly Regex NamePattern = Anchored(ObjectName("c"));
+    private static readonly Regex References = new Regex($@"(?<![@\w]){ObjectName("c")}", RegexOptions.IgnoreCase);
     private static readonly Regex Tuple = new Regex($@"\(\s*(?<v>{Literal})(?:\s*,\s*(?<v>{Literal}))*\s*\)", RegexOptions.IgnoreCase);
 
     private readonly object _lock = new object();
@@ -298,7 +298,7 @@ public class SqlEngine
     {
         if (ObjectExists(db, name)) throw AlreadyExists(name);
         var table = new Table { Name = name };
-        var pk = new Regex($@",?\s*CONSTRAINT\s+{N("k")}\s+PRIMARY\s+KEY(?:\s+(?:NON)?CLUSTERED)?\s*\(\s*{N("c")}(?:\s+(?:ASC|DESC))?\s*\)(?:\s*WITH\s*\([^)]*\)\s*ON\s+\[PRIMARY\])?\s*$", RegexOptions.IgnoreCase).Match(body);
+        var pk = new Regex($@",?\s*CONSTRAINT\s+{ObjectName("k")}\s+PRIMARY\s+KEY(?:\s+(?:NON)?CLUSTERED)?\s*\(\s*{ObjectName("c")}(?:\s+(?:ASC|DESC))?\s*\)(?:\s*WITH\s*\([^)]*\)\s*ON\s+\[PRIMARY\])?\s*$", RegexOptions.IgnoreCase).Match(body);
         if (pk.Success) body = body.Substring(0, pk.Index);
         foreach (var definition in SplitTopLevel(body)) table.Columns.Add(ParseColumn(definition, table, table.Columns));
         if (pk.Success)
