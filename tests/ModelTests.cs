@@ -104,13 +104,13 @@ public class ModelTests
         Assert.True(typeof(List<int>).IsOfGenericTypeDefinition(typeof(List<>)));
         Assert.False(typeof(List<int>).IsOfGenericTypeDefinition(typeof(IEnumerable<>)));
         Assert.True(typeof(List<int>).IsOfGenericTypeDefinition(typeof(IEnumerable<>), true));
-        Assert.Equal(typeof(Dictionary<string, int>), typeof(SortedList).FindGenericTypeImplementation(typeof(Dictionary<,>)));
+        Assert.Equal(typeof(Dictionary<string, int>), typeof(DerivedDictionary).FindGenericTypeImplementation(typeof(Dictionary<,>)));
         Assert.Null(typeof(List<int>).FindGenericTypeImplementation(typeof(List<int>)));
         var blank = (Foo)typeof(Foo).CreateInstance();
         Assert.Equal(0, typeof(Foo).InvokeMember("_secret", blank));
     }
 
-    private class SortedList : Dictionary<string, int> { }
+    private class DerivedDictionary : Dictionary<string, int> { }
 
     [Fact]
     public void UpdateResult_SetValue_ChangesTheModelFromText()
